@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using System.IO.IsolatedStorage;
+using BillReminder.Classes;
+using BillReminderSharedCode;
+using Microsoft.Phone.Notification;
+using System.Globalization;
+
+namespace BillReminder
+{
+    public partial class Settings : PhoneApplicationPage
+    {
+        AppSettings _appSettings = new AppSettings();
+        PeriodicAgentHelper _periodicAgentHelper = new PeriodicAgentHelper();
+        PopUpReminderUpdater _popUpReminderUpdater = new PopUpReminderUpdater();
+        LiveTileUpdater _liveTileUpdater = new LiveTileUpdater();
+
+        // list picker items
+        IEnumerable<string> Pivots()
+        {
+            yield return "past due";
+
+            yield return "today";
+
+            yield return "tomorrow";
+
+            yield return "7 days";
+
+            yield return "all";
+        }
+
+        // constructor
+        public Settings()
+        {
+            InitializeComponent();
+
+            DefaultPivotListPicker.ItemsSource = Pivots();
+            DefaultPivotListPicker.SelectedItem = "today";
+        }
+
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+
+            // if no pop-up reminder time has been stored yet then store the time picker's current value
+            string popUpReminderTimePickerSetting;
+
+            IsolatedStorageSettings.ApplicationSettings.TryGetValue<string>("PopUpReminderTimePickerSetting", out popUpReminderTimePickerSetting);
+
+            if (popUpReminderTimePickerSetting == null)
+            {
+                DateTime value = (DateTime)PopUpReminderTimePicker.Value;
+
+                _appSettings.PopUpReminderTimePickerSetting = value.ToString(new CultureInfo("en-US"));
+            }
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            _popUpReminderUpdater.UpdatePopUpReminder();
+            _liveTileUpdater.UpdateLiveTile();
+
+            base.OnNavigatedFrom(e);
+        }
+
+        #region default pivot event handlers
+
+        private void DefaultPivotListPicker_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+
+        }
+
+        #endregion
+
+        #region pop-up reminders event handlers
+
+        private void PopUpReminderToggleSwitch_Checked(object sender, RoutedEventArgs e)
+        {
+            PopUpReminderTimePicker.IsEnabled = true;
+        }
+
+        private void PopUpReminderToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
+        {
+            PopUpReminderTimePicker.IsEnabled = false;
+        }
+
+        private void PopUpReminderTimePicker_ValueChanged(object sender, DateTimeValueChangedEventArgs e)
+        {
+
+        }
+
+        #endregion
+
+        #region tile event handlers
+
+        private void LiveTileToggleSwitch_Checked(object sender, RoutedEventArgs e)
+        {
+            _periodicAgentHelper.StartPeriodicAgent();
+        }
+
+        private void LiveTileToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
+        {
+            _periodicAgentHelper.RemoveAgent();
+        }
+
+        #endregion
+    }
+}
