@@ -116,7 +116,8 @@ namespace BillReminder
                 PaymentUrlTextBox.Foreground = nonPlaceholderTextBrush;
             }
 
-            _newPageInstance = false;
+            // _newPageInstance is cleared by PhoneApplicationPage_Loaded, which runs after this and
+            // still needs it to restore the frequency list picker
         }
 
         public void DisplayData()

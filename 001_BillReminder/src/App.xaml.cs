@@ -9,7 +9,6 @@ using Microsoft.Phone.Shell;
 using Microsoft.Phone.Marketplace;
 using System.Globalization;
 using System.IO;
-using Microsoft.Phone.Info;
 
 namespace BillReminder
 {

@@ -8,7 +8,6 @@ using Microsoft.Phone.Shell;
 using System.IO.IsolatedStorage;
 using BillReminder.Classes;
 using BillReminderSharedCode;
-using Microsoft.Phone.Notification;
 using System.Globalization;
 
 namespace BillReminder
@@ -40,7 +39,9 @@ namespace BillReminder
             InitializeComponent();
 
             DefaultPivotListPicker.ItemsSource = Pivots();
-            DefaultPivotListPicker.SelectedItem = "today";
+            DefaultPivotListPicker.SelectedIndex = _appSettings.DefaultPivotListPickerSetting;
+            PopUpReminderToggleSwitch.IsChecked = _appSettings.PopUpReminderCheckBoxSetting;
+            LiveTileToggleSwitch.IsChecked = _appSettings.LiveTileCheckBoxSetting;
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -58,6 +59,10 @@ namespace BillReminder
 
                 _appSettings.PopUpReminderTimePickerSetting = value.ToString(new CultureInfo("en-US"));
             }
+            else
+            {
+                PopUpReminderTimePicker.Value = DateTime.Parse(popUpReminderTimePickerSetting, new CultureInfo("en-US"));
+            }
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
@@ -72,7 +77,7 @@ namespace BillReminder
 
         private void DefaultPivotListPicker_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            _appSettings.DefaultPivotListPickerSetting = DefaultPivotListPicker.SelectedIndex;
         }
 
         #endregion
@@ -82,16 +87,18 @@ namespace BillReminder
         private void PopUpReminderToggleSwitch_Checked(object sender, RoutedEventArgs e)
         {
             PopUpReminderTimePicker.IsEnabled = true;
+            _appSettings.PopUpReminderCheckBoxSetting = true;
         }
 
         private void PopUpReminderToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
         {
             PopUpReminderTimePicker.IsEnabled = false;
+            _appSettings.PopUpReminderCheckBoxSetting = false;
         }
 
         private void PopUpReminderTimePicker_ValueChanged(object sender, DateTimeValueChangedEventArgs e)
         {
-
+            _appSettings.PopUpReminderTimePickerSetting = ((DateTime)PopUpReminderTimePicker.Value).ToString(new CultureInfo("en-US"));
         }
 
         #endregion
@@ -100,11 +107,13 @@ namespace BillReminder
 
         private void LiveTileToggleSwitch_Checked(object sender, RoutedEventArgs e)
         {
+            _appSettings.LiveTileCheckBoxSetting = true;
             _periodicAgentHelper.StartPeriodicAgent();
         }
 
         private void LiveTileToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
         {
+            _appSettings.LiveTileCheckBoxSetting = false;
             _periodicAgentHelper.RemoveAgent();
         }
 

@@ -63,7 +63,7 @@ namespace BillReminderSharedCode
         {
             // This named mutex is shared with other processes opening the same file, such as the
             // background agent.
-            var fileAccess = new Mutex(true, "BillReminderMutex");
+            var fileAccess = new Mutex(false, "BillReminderMutex");
             List<Reminder> list = new List<Reminder>();
             try
             {
@@ -212,8 +212,8 @@ namespace BillReminderSharedCode
                         break;
                     case "monthly (last day)":
                         // This jumps to the last day of the month after the current one, whatever
-                        // the current day is. Any date in March gives March 1, then May 1, then
-                        // April 30.
+                        // the current day is: the first of the current month, plus two months, less
+                        // one day. Any date in March gives April 30.
                         DateTime lastday = new DateTime(reminder.NextOccurrence.Value.Year, reminder.NextOccurrence.Value.Month, 1).AddMonths(2).AddDays(-1);
                         reminder.NextOccurrence = lastday;
                         break;

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BillReminder
+{
+    public partial class CustomSplashScreen : UserControl
+    {
+        public CustomSplashScreen()
+        {
+            InitializeComponent();
+        }
+    }
+}
