@@ -1,7 +1,6 @@
 // stand-in for the phone: what the phone itself does to the app (start, tombstone, close) and the user's
 // gestures, for the start program and the tests; and the text rendering of the screen
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -196,7 +195,10 @@ namespace WindowsPhone
             if (bar != null && bar.IsVisible)
             {
                 screen.AppendLine("app bar: " + string.Join(" | ", bar.Buttons.Cast<ApplicationBarMenuItem>().Select(b => b.Text + (b.IsEnabled ? "" : " (disabled)"))));
-                screen.AppendLine(bar.MenuItems.Count == 0 ? "" : "menu: " + string.Join(" | ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(b => b.Text)));
+                if (bar.MenuItems.Count > 0)
+                {
+                    screen.AppendLine("menu: " + string.Join(" | ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(b => b.Text)));
+                }
             }
             screen.AppendLine(Tile());
             return screen.ToString();
@@ -243,6 +245,7 @@ namespace WindowsPhone
                     screen.AppendLine(time.Header + ": " + time.Value?.ToShortTimeString());
                     return;
                 case Pivot pivot:
+                    screen.AppendLine(pivot.Title?.ToString());
                     screen.AppendLine(string.Join(" | ", pivot.Items.Cast<PivotItem>().Select(i => i == pivot.SelectedItem ? "[" + i.Header + "]" : i.Header)));
                     break;
                 case ListBox list:

@@ -1,8 +1,6 @@
 // stand-in for the phone: the Windows Phone SDK's shell, scheduler, launchers, store licence and settings
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;

@@ -1,13 +1,10 @@
 // stand-in for the phone: the Silverlight runtime's System.Windows types that the app calls
-using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
-using System.Windows.Media;
 using System.Windows.Input;
 using WindowsPhone;
 
