@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
@@ -233,7 +234,11 @@ namespace BillReminder
                 }
                 else
                 {
-                    reminder.Amount = Convert.ToDouble(AmountTextBox.Text);
+                    // the field takes digits and one point only, so it is read culture-free; a lone
+                    // point leaves the amount 0
+                    double amount;
+                    double.TryParse(AmountTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out amount);
+                    reminder.Amount = amount;
                 }
                 
                 // payment url

@@ -133,7 +133,7 @@ namespace BillReminder
             ErrorPage.exception = e.Exception;
 
             // show the error page
-            (Application.Current.RootVisual as PhoneApplicationFrame).Source = new Uri("/ErrorPage.xaml", UriKind.Relative);
+            RootFrame.Source = new Uri("/ErrorPage.xaml", UriKind.Relative);
         }
 
         // Code to execute on Unhandled Exceptions
@@ -151,20 +151,20 @@ namespace BillReminder
             ErrorPage.exception = e.ExceptionObject;
 
             // show the error page
-            (Application.Current.RootVisual as PhoneApplicationFrame).Source = new Uri("/ErrorPage.xaml", UriKind.Relative);
+            RootFrame.Source = new Uri("/ErrorPage.xaml", UriKind.Relative);
         }
 
         #region method to save data to Isolated Storage
 
         private void SaveDataToIsolatedStorage(string isoFileName, string value)
         {
-            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
-
-            var stream = iso.OpenFile(isoFileName, System.IO.FileMode.Create);
-
-            var writer = new StreamWriter(stream);
-            writer.Write(value);
-            writer.Close();
+            using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var stream = iso.OpenFile(isoFileName, System.IO.FileMode.Create))
+            {
+                var writer = new StreamWriter(stream);
+                writer.Write(value);
+                writer.Close();
+            }
 
             // update app setting with latest save file time to retrigger data binding and reload of data page
             IsolatedStorageSettings.ApplicationSettings["DataLastSave"] = DateTime.Now;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -303,9 +304,9 @@ namespace BillReminder
                 // its form without looking the reminder up again.
                 NavigationService.Navigate(new Uri(string.Format("/AddEditReminder.xaml?Id={0}&Name={1}&Amount={2}&PaymentUrl={3}&Frequency={4}&NextOccurrence={5}",
                                           reminder.Id,
-                                          reminder.Name,
-                                          reminder.Amount,
-                                          reminder.PaymentUrl,
+                                          Uri.EscapeDataString(reminder.Name),
+                                          reminder.Amount.ToString(CultureInfo.InvariantCulture),
+                                          Uri.EscapeDataString(reminder.PaymentUrl),
                                           reminder.Frequency,
                                           reminder.NextOccurrence),
                                           UriKind.Relative));
@@ -476,9 +477,9 @@ namespace BillReminder
                     {
                         NavigationService.Navigate(new Uri(string.Format("/AddEditReminder.xaml?Id={0}&Name={1}&Amount={2}&PaymentUrl={3}&Frequency={4}&NextOccurrence={5}",
                                                 reminder.Id,
-                                                reminder.Name,
-                                                reminder.Amount,
-                                                reminder.PaymentUrl,
+                                                Uri.EscapeDataString(reminder.Name),
+                                                reminder.Amount.ToString(CultureInfo.InvariantCulture),
+                                                Uri.EscapeDataString(reminder.PaymentUrl),
                                                 reminder.Frequency,
                                                 reminder.NextOccurrence),
                                                 UriKind.Relative));
@@ -514,7 +515,7 @@ namespace BillReminder
                     {
                         string parsedPaymentUrl = reminder.PaymentUrl;
 
-                        if (parsedPaymentUrl.IndexOf("http") < 0)
+                        if (!parsedPaymentUrl.StartsWith("http://") && !parsedPaymentUrl.StartsWith("https://"))
                         {
                             parsedPaymentUrl = string.Format("http://{0}", parsedPaymentUrl);
                         }
@@ -561,9 +562,9 @@ namespace BillReminder
                     {
                         NavigationService.Navigate(new Uri(string.Format("/AddEditReminder.xaml?Id={0}&Name={1}&Amount={2}&PaymentUrl={3}&Frequency={4}&NextOccurrence={5}",
                                                 reminder.Id,
-                                                reminder.Name,
-                                                reminder.Amount,
-                                                reminder.PaymentUrl,
+                                                Uri.EscapeDataString(reminder.Name),
+                                                reminder.Amount.ToString(CultureInfo.InvariantCulture),
+                                                Uri.EscapeDataString(reminder.PaymentUrl),
                                                 reminder.Frequency,
                                                 reminder.NextOccurrence),
                                                 UriKind.Relative));

@@ -70,22 +70,29 @@ namespace BillReminderSharedCode
                 using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     fileAccess.WaitOne();
-                    // OpenOrCreate lets the first run succeed on a missing file. The new empty
-                    // file then hits EndOfStream, so nothing is deserialized.
-                    using (var reader = new StreamReader(isoStore.OpenFile(FILE_NAME, FileMode.OpenOrCreate)))
+                    try
                     {
-                        if (!reader.EndOfStream)
+                        // OpenOrCreate lets the first run succeed on a missing file. The new empty
+                        // file then hits EndOfStream, so nothing is deserialized.
+                        using (var reader = new StreamReader(isoStore.OpenFile(FILE_NAME, FileMode.OpenOrCreate)))
                         {
-                            var deserializer = new XmlSerializer(typeof(List<Reminder>));
-                            list.AddRange((List<Reminder>)deserializer.Deserialize(reader));
+                            if (!reader.EndOfStream)
+                            {
+                                var deserializer = new XmlSerializer(typeof(List<Reminder>));
+                                list.AddRange((List<Reminder>)deserializer.Deserialize(reader));
+                            }
                         }
                     }
-                    fileAccess.ReleaseMutex();
+                    finally
+                    {
+                        fileAccess.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception)
             {
             }
+            fileAccess.Dispose();
 
             return list;
         }
@@ -96,24 +103,35 @@ namespace BillReminderSharedCode
         /// </summary>
         public static bool SaveReminders(List<Reminder> reminders)
         {
+            // the same mutex as GetReminders, so a reader never sees a half written file
+            var fileAccess = new Mutex(false, "BillReminderMutex");
             bool success = false;
             try
             {
                 using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    // FileMode.Create truncates an existing file, so the stored list is always
-                    // replaced rather than appended to.
-                    using (var writer = new StreamWriter(isoStore.OpenFile(FILE_NAME, FileMode.Create)))
+                    fileAccess.WaitOne();
+                    try
                     {
-                        var serializer = new XmlSerializer(typeof(List<Reminder>));
-                        serializer.Serialize(writer, reminders);
-                        success = true;
+                        // FileMode.Create truncates an existing file, so the stored list is always
+                        // replaced rather than appended to.
+                        using (var writer = new StreamWriter(isoStore.OpenFile(FILE_NAME, FileMode.Create)))
+                        {
+                            var serializer = new XmlSerializer(typeof(List<Reminder>));
+                            serializer.Serialize(writer, reminders);
+                            success = true;
+                        }
+                    }
+                    finally
+                    {
+                        fileAccess.ReleaseMutex();
                     }
                 }
             }
             catch (Exception)
             {
             }
+            fileAccess.Dispose();
 
             return success;
         }

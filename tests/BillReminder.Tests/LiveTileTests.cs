@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using BillReminderSharedCode;
@@ -31,6 +32,24 @@ namespace BillReminder.Tests
             Device.Do(() => settings.NavigationService.GoBack());
             Assert.Null(ScheduledActionService.Find(TaskName));
             Assert.Equal("tile: 0 |  |  | ", Device.Tile());
+        }
+
+        [Fact]
+        public void AnUnreadableListInTheAppDoesNotKeepTheAgentWaiting()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var writer = new StreamWriter(store.OpenFile("Reminders.xml", FileMode.Create)))
+            {
+                writer.Write("<ArrayOfReminder>");
+            }
+            Launch("cancel", "cancel");
+            ScheduledActionService.Add(new PeriodicTask(TaskName));
+            IsolatedStorageSettings.ApplicationSettings["LiveTileCheckBoxSetting"] = true;
+
+            ScheduledActionService.LaunchForTest(TaskName, TimeSpan.Zero);
+            Device.Run();
+
+            Assert.EndsWith("/Images/GreenTileBackground.png | No bills due today", Device.Tile());
         }
 
         [Theory]

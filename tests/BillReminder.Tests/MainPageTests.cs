@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
+using BillReminderSharedCode;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using WindowsPhone;
@@ -66,6 +68,8 @@ namespace BillReminder.Tests
         [Fact]
         public void AddSavesANewReminderThatTheMainPageShows()
         {
+            // the amount field takes a point in any culture
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             Launch("ok", "cancel");
 
             AddEditReminder add = Page<AddEditReminder>();
@@ -88,41 +92,47 @@ namespace BillReminder.Tests
         [Fact]
         public void TappingAReminderOpensItsFormAndSavingReplacesItInPlace()
         {
-            Store(Bill("Rent", 1), Bill("Water", 2));
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Reminder rent = Bill("Rent & gas", 1, "monthly", "pay.example/?account=7&month=12");
+            rent.Amount = 12.5;
+            Store(rent, Bill("Water", 2));
             Launch("cancel");
 
             MainPage main = Page<MainPage>();
             Device.Do(() => main.AllListBox.SelectedIndex = 0);
             AddEditReminder edit = Page<AddEditReminder>();
             Assert.Equal("EDIT REMINDER", edit.ApplicationTitle.Text);
-            Assert.Equal("Rent", edit.NameTextBox.Text);
-            Assert.Equal("10", edit.AmountTextBox.Text);
+            Assert.Equal("Rent & gas", edit.NameTextBox.Text);
+            Assert.Equal("pay.example/?account=7&month=12", edit.PaymentUrlTextBox.Text);
+            Assert.Equal("12.5", edit.AmountTextBox.Text);
             Assert.Equal(DateTime.Today.AddDays(1), edit.NextOccurrenceDatePicker.Value);
             Device.Type(edit.NameTextBox, "Rent and parking");
+            Device.Type(edit.AmountTextBox, ".");
             Device.Click(edit.ApplicationBar.Buttons[0]);
 
             Assert.Equal(new[] { "Rent and parking", "Water" }, Stored.Select(r => r.Name));
             Assert.Equal(1ul, Stored[0].Id);
+            Assert.Equal(0, Stored[0].Amount);
             Assert.Equal(new[] { "Rent and parking", "Water" }, Names(main.AllListBox));
         }
 
         [Fact]
         public void MarkAsPaidAndSkipAdvanceOrRemoveABillOrOpenItsForm()
         {
-            Store(Bill("Rent", 0), Bill("Concert", 1, "only once"), Bill("Taxes", 2, "varies"));
+            Store(Bill("Rent", 0), Bill("Concert", 1, "only once"), Bill("Taxes & fees", 2, "varies"));
             Launch("cancel");
             MainPage main = Page<MainPage>();
             Console.SetIn(new StringReader("ok\nok\nok"));
 
             Device.Click(Device.Hold(main.AllListBox, 0).Items[0]);
             Assert.Equal(DateTime.Today.AddMonths(1), Stored.Single(r => r.Name == "Rent").NextOccurrence);
-            Assert.Equal(new[] { "Concert", "Taxes", "Rent" }, Names(main.AllListBox));
+            Assert.Equal(new[] { "Concert", "Taxes & fees", "Rent" }, Names(main.AllListBox));
 
             Device.Click(Device.Hold(main.AllListBox, 0).Items[1]);
-            Assert.Equal(new[] { "Rent", "Taxes" }, Stored.Select(r => r.Name));
+            Assert.Equal(new[] { "Rent", "Taxes & fees" }, Stored.Select(r => r.Name));
 
             Device.Click(Device.Hold(main.AllListBox, 0).Items[0]);
-            Assert.Equal("Taxes", Page<AddEditReminder>().NameTextBox.Text);
+            Assert.Equal("Taxes & fees", Page<AddEditReminder>().NameTextBox.Text);
         }
 
         [Fact]

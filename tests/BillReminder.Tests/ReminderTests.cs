@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using BillReminderSharedCode;
 using Xunit;
 
@@ -44,6 +46,21 @@ namespace BillReminder.Tests
 
             Assert.Equal(new[] { "Rent and parking", "Water", "Phone" }, Stored.Select(r => r.Name));
             Assert.NotEqual(0ul, Stored[2].Id);
+        }
+
+        [Fact]
+        public void SavingWaitsWhileTheAgentReadsTheList()
+        {
+            Store(Bill("Rent", 1));
+            var agentReading = new Mutex(false, "BillReminderMutex");
+            agentReading.WaitOne();
+
+            Task save = Task.Run(() => Store(Bill("Water", 2)));
+            Assert.False(save.Wait(500));
+            agentReading.ReleaseMutex();
+            save.Wait();
+
+            Assert.Equal("Water", Stored.Single().Name);
         }
     }
 }
