@@ -16,6 +16,11 @@ namespace BillReminderSharedCode
         /// </summary>
         private const string FILE_NAME = "Reminders.xml";
 
+        /// <summary>
+        /// Every read and save of that file holds this named mutex, shared with the background agent.
+        /// </summary>
+        private const string MUTEX_NAME = "BillReminderMutex";
+
         #region Properties
 
         public ulong Id { get; set; }
@@ -63,7 +68,7 @@ namespace BillReminderSharedCode
         {
             // This named mutex is shared with other processes opening the same file, such as the
             // background agent.
-            var fileAccess = new Mutex(false, "BillReminderMutex");
+            var fileAccess = new Mutex(false, MUTEX_NAME);
             List<Reminder> list = new List<Reminder>();
             try
             {
@@ -103,8 +108,8 @@ namespace BillReminderSharedCode
         /// </summary>
         public static bool SaveReminders(List<Reminder> reminders)
         {
-            // the same mutex as GetReminders, so a reader never sees a half written file
-            var fileAccess = new Mutex(false, "BillReminderMutex");
+            // held while writing, so a reader never sees a half written file
+            var fileAccess = new Mutex(false, MUTEX_NAME);
             bool success = false;
             try
             {
